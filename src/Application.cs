@@ -1,0 +1,12 @@
+namespace DiagramDesigner
+{
+    public class Application
+    {
+        /// <summary>
+        /// Constructor performs no setup.
+        /// </summary>
+        public Application()
+        {
+        }
+    }
+}
