@@ -3,7 +3,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media.Imaging;
-using talsalix50_API.Converter;
+using umsr50_API.Converter;
 
 
 namespace DiagramDesigner
@@ -33,9 +33,9 @@ namespace DiagramDesigner
                 sp.Margin = new Thickness(10);
 
                 Image imgd = new Image();
-                // Each list entry is read as a path inside the talsalixWPFResource assembly and
+                // Each list entry is read as a path inside the umsrWPFResource assembly and
                 // also shown as the caption.
-                var _imageUri = new Uri(string.Format("pack://application:,,,/talsalixWPFResource;component/{0}", image_path));
+                var _imageUri = new Uri(string.Format("pack://application:,,,/umsrWPFResource;component/{0}", image_path));
                 var _imageSource = new BitmapImage(_imageUri);
                 imgd.Source = _imageSource;
                 imgd.Width = 50;

@@ -1,6 +1,6 @@
 namespace DiagramDesigner
 {
-    public class Application
+    public class Application : System.Windows.Application
     {
         /// <summary>
         /// Constructor performs no setup.

@@ -13,7 +13,6 @@ namespace DiagramDesigner
     using System.Collections.Generic;
     using DiagramDesigner.block;
     using DiagramDesigner.blocks;
-    using DiagramDesigner.blocks.Texteingabe;
 
     public class Connection : Control, ISelectable, INotifyPropertyChanged
     {

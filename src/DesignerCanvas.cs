@@ -694,6 +694,7 @@ DependencyProperty.Register("CPos", typeof(Point), typeof(DesignerCanvas));
             this.UseLayoutRounding = true;
             this.Unloaded += DesignerCanvas_Unloaded;
             this.Focusable = true;
+            this.KeyDown += DesignerCanvas_KeyDown;
         
         }
 

@@ -44,7 +44,7 @@ namespace DiagramDesigner
         }
     }
 
-    public class DesignerItem_Block : DesignerItem
+    public partial class DesignerItem_Block : DesignerItem
     {
         private ICommand   _EditMetaDataCommand;
         private ICommand   _SchowLabelCommand;
@@ -121,11 +121,6 @@ namespace DiagramDesigner
         }
 
         private umsrBlock _block;
-
-        public void EditMetaData()
-        {
-            if (block == null) return;
-        }
 
         public umsrBlock block
         {

@@ -4,7 +4,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media;
-using talsalix50_API.Blocks;
+using umsr50_API.Blocks;
 using Point = System.Windows.Point;
 
 namespace DiagramDesigner
@@ -18,7 +18,7 @@ namespace DiagramDesigner
         private Point anchorPositionSink;
         private bool isSelected;
 
-        public talsalixBlock FromBlock { get; set; }
+        public umsrBlock FromBlock { get; set; }
         public int FromPos { get; set; }
         public DesignerItem_Block To { get; set; }
         public int ToPos { get; set; }
@@ -92,7 +92,7 @@ namespace DiagramDesigner
             }
         }
 
-        public SheetConnection(talsalixBlock _fromblock, int _frompos, DesignerItem_Block _to, int _topos)
+        public SheetConnection(umsrBlock _fromblock, int _frompos, DesignerItem_Block _to, int _topos)
         {
             FromBlock = _fromblock;
             FromPos = _frompos;

@@ -1,4 +1,3 @@
-using ControlDesigner;
 using System.ComponentModel;
 using System.Windows;
 using System.Windows.Controls;

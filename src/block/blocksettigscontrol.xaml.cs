@@ -13,7 +13,6 @@ using umsr50_API.Blocks;
 using umsr50_GUITools;
 using umsr50_API.Config;
 using umsr50_API.Blocks.Designer;
-using umsrWPFResource;
 using PropertyTools.Wpf;
 using System.Windows.Controls.Primitives;
 
@@ -98,10 +97,10 @@ namespace DiagramDesigner.block
                             Binding b = new Binding(con.BindingVar);
                             b.Mode = BindingMode.OneWay;
                             tbdt.SetBinding(TextBlock.TextProperty, b);
-                            Binding b1 = new Binding(con.BindingVar.Replace("_text", ""));
-                            b1.Mode = BindingMode.TwoWay;
-                            b1.UpdateSourceTrigger = UpdateSourceTrigger.PropertyChanged;
-                            tbdt.SetBinding(TextBlock.TagProperty, b1);
+                            Binding b2 = new Binding(con.BindingVar.Replace("_text", ""));
+                            b2.Mode = BindingMode.TwoWay;
+                            b2.UpdateSourceTrigger = UpdateSourceTrigger.PropertyChanged;
+                            tbdt.SetBinding(TextBlock.TagProperty, b2);
                             tbdt.MouseDown += EditDTValue;
                             tbdt.ToolTip = "Klicken um den Schalt-Zeit-Wert anzupassen";
                         }
