@@ -312,6 +312,10 @@ namespace DiagramDesigner
 
         ArrowSymbol sourceArrowSymbol = ArrowSymbol.Diamond;
         public ArrowSymbol sinkArrowSymbol = ArrowSymbol.Arrow;
+        static Connection()
+        {
+            DefaultStyleKeyProperty.OverrideMetadata(typeof(Connection), new FrameworkPropertyMetadata(typeof(Connection)));
+        }
         public Connection()
         {
 

@@ -537,7 +537,8 @@ DependencyProperty.Register("CPos", typeof(Point), typeof(DesignerCanvas));
                         || ub.DesignerTyp == DesignerItemType.MonDetectErrorBlockchange
                         || ub.DesignerTyp == DesignerItemType.MonDetectErrorSwitchConnection
                         || ub.DesignerTyp == DesignerItemType.MonDetectErrorUMVariablechange
-                        || ub.DesignerTyp == DesignerItemType.VarToHistVisu)
+                        || ub.DesignerTyp == DesignerItemType.VarToHistVisu
+                        || ub.DesignerTyp == DesignerItemType.Block_Control_Set)
 
                     {
                         designerItem = new DesignerItem_Control_Set_Block();
@@ -815,7 +816,8 @@ DependencyProperty.Register("CPos", typeof(Point), typeof(DesignerCanvas));
                             || (dragObject.DesignerItemType.Type == DesignerItemType.MonDetectErrorBlockchange)//EventErrorControl
                             || (dragObject.DesignerItemType.Type == DesignerItemType.MonDetectErrorSwitchConnection)
                             || (dragObject.DesignerItemType.Type == DesignerItemType.MonDetectErrorUMVariablechange)
-                            || (dragObject.DesignerItemType.Type == DesignerItemType.VarToHistVisu))
+                            || (dragObject.DesignerItemType.Type == DesignerItemType.VarToHistVisu)
+                            || (dragObject.DesignerItemType.Type == DesignerItemType.Block_Control_Set))
                         {
                             // DesignerItem for new block
                             newItem = new DesignerItem_Control_Set_Block();

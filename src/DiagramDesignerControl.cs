@@ -92,6 +92,11 @@ namespace DiagramDesigner
             }
         }
 
+        static SheetConnection()
+        {
+            DefaultStyleKeyProperty.OverrideMetadata(typeof(SheetConnection), new FrameworkPropertyMetadata(typeof(SheetConnection)));
+        }
+
         public SheetConnection(umsrBlock _fromblock, int _frompos, DesignerItem_Block _to, int _topos)
         {
             FromBlock = _fromblock;

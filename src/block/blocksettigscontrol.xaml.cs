@@ -41,6 +41,7 @@ namespace DiagramDesigner.block
         /// </summary>
         private void UserControl_DataContextChanged(object sender, DependencyPropertyChangedEventArgs e)
         {
+            if (currentblock != null) currentblock.InConnectionChange -= Currentblock_InConnectionChange;
             if (this.DataContext == null || !(this.DataContext is umsrBlock))
             {
                 this.Visibility = Visibility.Collapsed;
@@ -167,6 +168,7 @@ namespace DiagramDesigner.block
                     propGrid.Visibility = Visibility.Collapsed;
                 }
                 ParamItemsCtr.ItemsSource = pl;
+                currentblock.InConnectionChange += Currentblock_InConnectionChange;
                 return;
              }
            
