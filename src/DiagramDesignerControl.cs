@@ -81,6 +81,13 @@ namespace DiagramDesigner
                 OnPropertyChanged("ValueColor");
             }
         }
+        /// <summary>
+        /// Background of the live value: green for a logic "On", red for "Off", none for a number.
+        /// </summary>
+        public Brush ValueColor
+        {
+            get { return CurrentValue == "On" ? Brushes.LightGreen : CurrentValue == "Off" ? Brushes.Red : Brushes.Transparent; }
+        }
         public event PropertyChangedEventHandler PropertyChanged;
 
         protected void OnPropertyChanged(string name)

@@ -3,6 +3,7 @@ using System;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
+using System.Windows.Media;
 using DiagramDesigner;
 using umsr50_API.Blocks;
 using umsr50_API.Blocks.Designer;
@@ -16,7 +17,7 @@ namespace DesignerHost
         public static void Main()
         {
             var app = new DiagramDesigner.Application();
-            var canvas = new DesignerCanvas();
+            var canvas = new DesignerCanvas { Background = Brushes.White };
             canvas.ContextMenu = new ContextMenu();
             AddMenuItem(canvas, "Beschriftungen anzeigen", canvas.ShowConnectionAndLabelCommand);
             AddMenuItem(canvas, "Beschriftungen ausblenden", canvas.HideConnectionAndLabelCommand);

@@ -11,7 +11,7 @@ namespace umsr50_API.Converter
 {
     /// <summary>
     /// A switch-time value. The raw int is the number of seconds since midnight; Text shows it as
-    /// hh:mm:ss (and takes that form back).
+    /// hh:mm:ss.
     /// </summary>
     public class umsrDT : INotifyPropertyChanged
     {
@@ -27,16 +27,6 @@ namespace umsr50_API.Converter
         public string Text
         {
             get { return ToText(_value); }
-            set
-            {
-                // "h:mm:ss" or "h:mm"; anything else leaves the value as it is.
-                string[] p = (value ?? "").Split(':');
-                int h, m, s = 0;
-                if (p.Length < 2 || p.Length > 3 || !int.TryParse(p[0], out h) || !int.TryParse(p[1], out m)
-                    || (p.Length == 3 && !int.TryParse(p[2], out s)) || h < 0 || m < 0 || m > 59 || s < 0 || s > 59)
-                    return;
-                umsrDTValue_int32 = h * 3600 + m * 60 + s;
-            }
         }
 
         public static string ToText(int seconds)
