@@ -41,7 +41,6 @@ namespace DiagramDesigner.block
         /// </summary>
         private void UserControl_DataContextChanged(object sender, DependencyPropertyChangedEventArgs e)
         {
-            if (currentblock != null) currentblock.InConnectionChange -= Currentblock_InConnectionChange;
             if (this.DataContext == null || !(this.DataContext is umsrBlock))
             {
                 this.Visibility = Visibility.Collapsed;
@@ -98,10 +97,10 @@ namespace DiagramDesigner.block
                             Binding b = new Binding(con.BindingVar);
                             b.Mode = BindingMode.OneWay;
                             tbdt.SetBinding(TextBlock.TextProperty, b);
-                            Binding b2 = new Binding(con.BindingVar.Replace("_text", ""));
-                            b2.Mode = BindingMode.TwoWay;
-                            b2.UpdateSourceTrigger = UpdateSourceTrigger.PropertyChanged;
-                            tbdt.SetBinding(TextBlock.TagProperty, b2);
+                            Binding b1 = new Binding(con.BindingVar.Replace("_text", ""));
+                            b1.Mode = BindingMode.TwoWay;
+                            b1.UpdateSourceTrigger = UpdateSourceTrigger.PropertyChanged;
+                            tbdt.SetBinding(TextBlock.TagProperty, b1);
                             tbdt.MouseDown += EditDTValue;
                             tbdt.ToolTip = "Klicken um den Schalt-Zeit-Wert anzupassen";
                         }
@@ -146,9 +145,9 @@ namespace DiagramDesigner.block
 
                     // This binding replaces the IsEnabled value set just above. From here on the
                     // row follows HasNoConnection of the bound connection.
-                    var b1 = new Binding(con.BindingConnectionVar + ".HasNoConnection");
-                    b1.Mode = BindingMode.OneWay;
-                    sp.SetBinding(StackPanel.IsEnabledProperty, b1);
+                    var b2 = new Binding(con.BindingConnectionVar + ".HasNoConnection");
+                    b2.Mode = BindingMode.OneWay;
+                    sp.SetBinding(StackPanel.IsEnabledProperty, b2);
 
                 }
 
@@ -168,7 +167,6 @@ namespace DiagramDesigner.block
                     propGrid.Visibility = Visibility.Collapsed;
                 }
                 ParamItemsCtr.ItemsSource = pl;
-                currentblock.InConnectionChange += Currentblock_InConnectionChange;
                 return;
              }
            

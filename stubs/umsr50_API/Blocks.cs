@@ -195,8 +195,6 @@ namespace umsr50_API.Blocks
         public event PropertyChangedEventHandler PropertyChanged;
         /// <summary>New data was read from the device (raised by BlockList.UpdateBlockData, on its thread).</summary>
         public event Action DataChanged;
-        /// <summary>The wiring of an input changed.</summary>
-        public event Action InConnectionChange;
 
         private byte _id;
         private string _label = "";
@@ -354,7 +352,6 @@ namespace umsr50_API.Blocks
         public void OnInConnectionChange()
         {
             foreach (var c in InConnectionList) c.NotifyConnection();
-            InConnectionChange?.Invoke();
         }
 
         /// <summary>
