@@ -8,10 +8,13 @@ namespace DiagramDesigner
     [Serializable]
     public class DesignerItem_TITEL : DesignerItem, INotifyPropertyChanged
     {
-        public event PropertyChangedEventHandler PropertyChanged;
+        static DesignerItem_TITEL()
+        {
+            DefaultStyleKeyProperty.OverrideMetadata(typeof(DesignerItem_TITEL), new FrameworkPropertyMetadata(typeof(DesignerItem_TITEL)));
+        }
         protected virtual void OnPropertyChanged(PropertyChangedEventArgs e)
         {
-            PropertyChanged?.Invoke(this, e);
+            OnPropertyChanged(e.PropertyName);
         }
 
 

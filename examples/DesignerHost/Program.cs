@@ -29,10 +29,20 @@ namespace DesignerHost
                 Title = "DiagramDesigner",
                 Width = 1100,
                 Height = 700,
-                Content = new ScrollViewer { Content = canvas, HorizontalScrollBarVisibility = ScrollBarVisibility.Auto },
+                // The scroll viewer takes no focus, so the canvas keeps it and gets the shortcut keys.
+                Content = new ScrollViewer { Content = canvas, HorizontalScrollBarVisibility = ScrollBarVisibility.Auto, Focusable = false },
             };
-            // The canvas builds its items and wires once it is in a shown window.
-            window.Loaded += (s, e) => canvas.umsr_device = CreateDevice();
+            // The canvas builds its items and wires once it is in a shown window; setting the
+            // device clears the canvas, so the title item is placed after it.
+            window.Loaded += (s, e) =>
+            {
+                canvas.umsr_device = CreateDevice();
+                var title = new DesignerItem_TITEL { designsettings = new desT { Text = "Blatt 0", Size = 24 } };
+                Canvas.SetLeft(title, 650);
+                Canvas.SetTop(title, 400);
+                canvas.Children.Add(title);
+                canvas.Focus();
+            };
             app.Run(window);
         }
 

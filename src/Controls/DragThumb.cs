@@ -9,8 +9,8 @@ namespace DiagramDesigner.Controls
 {
     /// <summary>
     /// The grip of an item: dragging it moves every selected item of the canvas (the click on the
-    /// item has already selected it). When the drag ends, block items store their new place in
-    /// their block, snapped to the grid as OnDrop does.
+    /// item has already selected it). When a drag that moved them ends, block items store their new
+    /// place in their block, snapped to the grid as OnDrop does; a plain click moves nothing.
     /// </summary>
     public class DragThumb : Thumb
     {
@@ -18,6 +18,8 @@ namespace DiagramDesigner.Controls
         {
             DefaultStyleKeyProperty.OverrideMetadata(typeof(DragThumb), new FrameworkPropertyMetadata(typeof(DragThumb)));
         }
+
+        private bool moved;
 
         public DragThumb()
         {
@@ -54,7 +56,8 @@ namespace DiagramDesigner.Controls
             {
                 return;
             }
-            var items = canvas.SelectedItems.OfType<DesignerItem>().ToList();
+            // An item can stand in SelectedItems twice (F7 adds without checking); it moves once.
+            var items = canvas.SelectedItems.OfType<DesignerItem>().Distinct().ToList();
             if (items.Count == 0)
             {
                 return;
@@ -67,6 +70,7 @@ namespace DiagramDesigner.Controls
                 Canvas.SetLeft(item, Left(item) + dx);
                 Canvas.SetTop(item, Top(item) + dy);
             }
+            moved |= dx != 0 || dy != 0;
             canvas.InvalidateMeasure();
             e.Handled = true;
         }
@@ -74,11 +78,12 @@ namespace DiagramDesigner.Controls
         private void DragThumb_DragCompleted(object sender, DragCompletedEventArgs e)
         {
             DesignerCanvas canvas = GetCanvas();
-            if (canvas == null)
+            if (canvas == null || !moved)
             {
                 return;
             }
-            foreach (DesignerItem item in canvas.SelectedItems.OfType<DesignerItem>().ToList())
+            moved = false;
+            foreach (DesignerItem item in canvas.SelectedItems.OfType<DesignerItem>().Distinct().ToList())
             {
                 if (DesignerCanvas.UseRasterFang)
                 {

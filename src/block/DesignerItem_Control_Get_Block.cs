@@ -13,6 +13,10 @@ namespace DiagramDesigner.block
     /// </summary>
     public class DesignerItem_Control_Get_Block : DesignerItem_Block
     {        
+        static DesignerItem_Control_Get_Block()
+        {
+            DefaultStyleKeyProperty.OverrideMetadata(typeof(DesignerItem_Control_Get_Block), new FrameworkPropertyMetadata(typeof(DesignerItem_Control_Get_Block)));
+        }
         public DesignerItemType DType { get { 
                 return (this.block as SwitchBlock).DesignerTyp; 
             }

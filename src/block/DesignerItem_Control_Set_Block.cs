@@ -14,6 +14,10 @@ namespace DiagramDesigner.block
     /// </summary>
     public class DesignerItem_Control_Set_Block : DesignerItem_Block
     {        
+        static DesignerItem_Control_Set_Block()
+        {
+            DefaultStyleKeyProperty.OverrideMetadata(typeof(DesignerItem_Control_Set_Block), new FrameworkPropertyMetadata(typeof(DesignerItem_Control_Set_Block)));
+        }
       
         public DesignerItemType DType { get { 
                 return (this.block as SwitchBlock).DesignerTyp; 

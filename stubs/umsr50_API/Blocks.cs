@@ -25,7 +25,8 @@ namespace umsr50_API.Blocks
 
     public enum BlockCodes { NotUsed, FunctionBlock, InfoBlock }
 
-    public enum BlockConnectionDataTyp { Logic, logical, camera, DigiIO, DtValue, Int32, Analog }
+    /// <summary>Logic and logical are two names of one logic type.</summary>
+    public enum BlockConnectionDataTyp { Logic, logical = Logic, camera, DigiIO, DtValue, Int32, Analog }
 
     /// <summary>
     /// Where an input is wired: CONSTVALUE_0 = not wired (its own set value is used), OUTPUT_n = the
@@ -93,8 +94,7 @@ namespace umsr50_API.Blocks
             {
                 switch (DataType)
                 {
-                    case BlockConnectionDataTyp.Logic:
-                    case BlockConnectionDataTyp.logical: return "Digital";
+                    case BlockConnectionDataTyp.Logic: return "Digital";
                     case BlockConnectionDataTyp.DigiIO: return "DigiIO";
                     case BlockConnectionDataTyp.DtValue: return "Zeit";
                     case BlockConnectionDataTyp.Int32: return "Int32";
@@ -105,7 +105,7 @@ namespace umsr50_API.Blocks
         }
         internal bool IsLogic
         {
-            get { return DataType == BlockConnectionDataTyp.Logic || DataType == BlockConnectionDataTyp.logical || DataType == BlockConnectionDataTyp.DigiIO; }
+            get { return DataType == BlockConnectionDataTyp.Logic || DataType == BlockConnectionDataTyp.DigiIO; }
         }
         public bool CanInSet { get; internal set; }
         public string BindingVar { get; }
