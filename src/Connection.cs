@@ -143,7 +143,7 @@ namespace DiagramDesigner
         public bool ShowCenterLabel { get => _showCenterLabel;
             set { 
                 _showCenterLabel = value;
-                OnPropertyChanged("ShowAsLabel");
+                OnPropertyChanged("ShowCenterLabel");
                 OnPropertyChanged("CenterLabelVisiblity");
             } }
         /// <summary>
@@ -361,6 +361,11 @@ namespace DiagramDesigner
             // From this item, the Template is then used to resolve the PART_ConnectorDecorator
             if ((From == null) || (From.Template == null) || (To == null) || (To.Template == null)) return;
 
+                // Unloaded detached both ends' handlers; releasing the ends lets the search below
+                // attach them again when the connection is loaded anew.
+                Source = null;
+                Sink = null;
+
                 if (From == To)
                 {
                     Console.WriteLine();
@@ -464,6 +469,7 @@ namespace DiagramDesigner
                     {
                         source.PropertyChanged -= this.OnConnectorPositionChanged;
                         source.Connections.Remove(this);
+                        source.UpdateHasConnection();
                     }
                     source = value;
                     // add handler for position changed to new source connector
@@ -497,6 +503,7 @@ namespace DiagramDesigner
                     {
                         sink.PropertyChanged -= this.OnConnectorPositionChanged;
                         sink.Connections.Remove(this);
+                        sink.UpdateHasConnection();
                     }
                     sink = value;
                     // add handler for position changed to new sink connector
@@ -821,7 +828,7 @@ namespace DiagramDesigner
                     }
                 }
             }
-            designer.Focus();
+            designer?.Focus();
             // The event is left unhandled so the canvas also receives it.
             e.Handled = false;
         }

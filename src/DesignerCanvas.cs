@@ -212,6 +212,12 @@ DependencyProperty.Register("CPos", typeof(Point), typeof(DesignerCanvas));
                 _umsr_device = value;
                 // All children are cleared first. A null device leaves the canvas empty.
                 Children.Clear();
+                // A null or file-view device has nothing to refresh, so a timer that a live device
+                // started stops.
+                if (_umsr_device == null || _umsr_device.FileViewMode)
+                {
+                    update_signal_timer.Stop();
+                }
                 if (_umsr_device == null)
                 {
                     return;
@@ -235,6 +241,8 @@ DependencyProperty.Register("CPos", typeof(Point), typeof(DesignerCanvas));
                 if (_umsr_device.FileViewMode == false)
                 {
                     update_signal_timer.Interval = TimeSpan.FromMilliseconds(200);
+                    // Removed first, so a device set again does not subscribe the handler twice.
+                    update_signal_timer.Tick -= Update_signal_timer_Tick;
                     update_signal_timer.Tick += Update_signal_timer_Tick;
                     // Only sheet 0 starts refreshing by itself. Other sheets start only through
                     // StartUpdateTimer.
@@ -991,7 +999,7 @@ DependencyProperty.Register("CPos", typeof(Point), typeof(DesignerCanvas));
                         foreach (var item in connects.Where(b => (b != null) && ((b.From == block) || (b.To == block))).ToList())
                         {
                             item.IsSelected = true;
-                            SelectedItems.Add(item);
+                            if (!SelectedItems.Contains(item)) SelectedItems.Add(item);
                         }
                     }
                    
@@ -1014,7 +1022,7 @@ DependencyProperty.Register("CPos", typeof(Point), typeof(DesignerCanvas));
             }
 
             // F6 selects every selectable child; F7 only blocks; F8 only connections. F7 and F8
-            // add to the current selection.
+            // add to the current selection, each item once.
             if (e.Key == Key.F6)
             {
                 SelectedItems.Clear();
@@ -1030,7 +1038,7 @@ DependencyProperty.Register("CPos", typeof(Point), typeof(DesignerCanvas));
                 foreach (var item in this.Children.OfType<DesignerItem_Block>().ToList())
                 {
                     item.IsSelected = true;
-                    SelectedItems.Add(item);
+                    if (!SelectedItems.Contains(item)) SelectedItems.Add(item);
                 }
             }
             if (e.Key == Key.F8)
@@ -1038,7 +1046,7 @@ DependencyProperty.Register("CPos", typeof(Point), typeof(DesignerCanvas));
                 foreach (var item in this.Children.OfType<Connection>().ToList())
                 {
                     item.IsSelected = true;
-                    SelectedItems.Add(item);
+                    if (!SelectedItems.Contains(item)) SelectedItems.Add(item);
                 }
             }
 

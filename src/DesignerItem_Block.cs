@@ -160,6 +160,16 @@ namespace DiagramDesigner
         }
 
         /// <summary>
+        /// A label as attribute text of the generated XAML: XML-escaped, and a leading brace marked
+        /// literal, so it is not read as a markup extension.
+        /// </summary>
+        private static string XamlAttributeText(string text)
+        {
+            string escaped = System.Security.SecurityElement.Escape(text + "");
+            return escaped.StartsWith("{") ? "{}" + escaped : escaped;
+        }
+
+        /// <summary>
         /// The template is built as XAML text because the number of rows and connectors depends on
         /// the block. If block or either list is null, the template is left untouched.
         /// </summary>
@@ -221,14 +231,14 @@ namespace DiagramDesigner
                 // Doubled braces are escapes for string.Format, so the XAML receives a literal
                 // {Binding ...}.
                 textcontent.AppendFormat("<TextBlock  Padding=\"7,0\" Visibility=\"{{Binding Visibility, ElementName=MaskBorder}}\" Margin=\"-5,0,1,0\"   Foreground=\"#B1ffffff\"  FontSize=\"10\" Grid.Column=\"1\"  Grid.Row=\"{0}\" VerticalAlignment=\"Center\" HorizontalAlignment=\"Left\" Text=\"{1}\" />\n",
-                                                                         ChInNr, bc.Label);
+                                                                         ChInNr, XamlAttributeText(bc.Label));
 
                 // "&#x0a;" is an XML line-feed entity, so a non-empty description appears on a
                 // second tooltip line. AllowHide is false only for SwitchBlock.
                 textcontent.AppendFormat("<s:Connector IsAnalog=\"{3}\" Grid.Column=\"0\"  IsIn=\"true\" Grid.Row=\"{0}\" Orientation=\"Left\" VerticalAlignment=\"Center\"   DataType=\"{7}\" HorizontalAlignment=\"Left\" ToolTip=\"{1}\" x:Name=\"InChList{2}\"  ConPos = \"{5}\"   IsfullBlockSelect = \"{4}\"  BlockConIndex=\"{0}\"  BlockConCount=\"{6}\"  CanInSet=\"{8}\" Tag=\"{{Binding block.{9} }}\"  AllowHide= \"{10}\"  RisingEdgeIn =  \"{11}\" FallingEdgeIn =  \"{12}\" ConnectorLabel=\"{13}\" />\n",
 
                     ChInNr,
-                    string.Format("{0} Eingang: {1} [{2}] {3} ", bc.DataTypeText, bc.Label + "", bc.InIndex, bc.Desc.Length > 0 ? "&#x0a;" + bc.DescXAML : ""),
+                    string.Format("{0} Eingang: {1} [{2}] {3} ", bc.DataTypeText, System.Security.SecurityElement.Escape(bc.Label + ""), bc.InIndex, bc.Desc.Length > 0 ? "&#x0a;" + bc.DescXAML : ""),
                                 bc.InIndex,//2
 
                                 bc.DataType == BlockConnectionDataTyp.Logic ? "false" : "true",
@@ -246,7 +256,7 @@ namespace DiagramDesigner
                                 bc.RisingEdgeIn ? "true":  "false",
                                 bc.FallingEdgeIn ? "true":  "false",
 
-                                bc.Label + ""
+                                XamlAttributeText(bc.Label)
                 );
 
 
@@ -258,12 +268,12 @@ namespace DiagramDesigner
             foreach (umsrBlockConnection bc in block.OutConnectionList)
             {
                 textcontent.AppendFormat("<TextBlock   Padding=\"7,0\" Visibility=\"{{Binding Visibility, ElementName=MaskBorder}}\" Margin=\"2,0,-5,0\"   Foreground=\"#B1ffffff\" FontSize=\"10\" Grid.Column=\"3\"  Grid.Row=\"{0}\" VerticalAlignment=\"Center\" HorizontalAlignment=\"Right\" Text=\"{1}\" />\n",
-                                                ChInNr, bc.Label);
+                                                ChInNr, XamlAttributeText(bc.Label));
                 // For outputs, IsfullBlockSelect carries bc.IsIn, while inputs always pass
                 // "false".
                 textcontent.AppendFormat("<s:Connector IsAnalog=\"{3}\" IsIn=\"false\" Grid.Column=\"4\"  Grid.Row=\"{0}\" Orientation=\"Right\" BlockConIndex=\"{0}\" BlockConCount=\"{5}\" IsNot=\"{6}\"  DataType=\"{7}\" VerticalAlignment=\"Center\" HorizontalAlignment=\"Right\" ToolTip=\"{1}\" x:Name=\"OutChList{2}\"  ConPos = \"{2}\"  IsfullBlockSelect = \"{4}\"  CanInSet=\"{8}\"  AllowHide= \"{9}\"   ImpulsOut =  \"{10}\" ConnectorLabel=\"{11}\"/>\n",
                    ChInNr,
-                   string.Format("{0} Ausgang: {1} [{2}] {3} ", bc.DataTypeText, bc.Label + "", bc.InIndex, bc.Desc.Length > 0 ? "&#x0a;" + bc.DescXAML : ""),
+                   string.Format("{0} Ausgang: {1} [{2}] {3} ", bc.DataTypeText, System.Security.SecurityElement.Escape(bc.Label + ""), bc.InIndex, bc.Desc.Length > 0 ? "&#x0a;" + bc.DescXAML : ""),
                                 bc.InIndex,
                                 bc.DataType == BlockConnectionDataTyp.Logic ? "false" : "true",
                                 bc.IsIn == true  ? "true" : "false",
@@ -275,7 +285,7 @@ namespace DiagramDesigner
                                 this.block is SwitchBlock ? "false" : "true",
                                 bc.ImpulsOut ? "true" : "false",
 
-                                bc.Label + "");
+                                XamlAttributeText(bc.Label));
 
                 ChInNr++;
             }

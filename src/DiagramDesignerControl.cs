@@ -39,7 +39,7 @@ namespace DiagramDesigner
         {
             get
             {
-                return String.Format("von {0} nach {1}", FromBlock.NameIdText, To.block.NameIdText);
+                return String.Format("von {0} nach {1}", FromBlock.NameIdText, To?.block?.NameIdText);
             }
         }
 
@@ -137,6 +137,9 @@ namespace DiagramDesigner
         {
             try
             {
+                // Unloaded detached the sink's handler; releasing the sink lets the search below
+                // attach it again when the connection is loaded anew.
+                Sink = null;
                 // The connector decorator exists only after the target's template is applied,
                 // which is why the sink is looked up on Loaded rather than in the constructor.
                 UIElement element = VisualTreeHelper.GetChild(To.Template.FindName("PART_ConnectorDecorator", To) as System.Windows.Controls.Control, 0) as UIElement;
@@ -300,7 +303,7 @@ namespace DiagramDesigner
                 }
             }
 
-            canvas.Focus();
+            canvas?.Focus();
             // The event is left unhandled so it keeps bubbling to the parent elements.
             e.Handled = false;
         }

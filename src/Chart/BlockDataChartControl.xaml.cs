@@ -81,9 +81,11 @@ namespace DiagramDesigner.Chart
             {
                 try
                 {
-                    // Writing restarts at the first slot. The next sample limits drawing to that
-                    // index, so older samples drop out of view.
+                    // Writing restarts at the first slot and stops shifting until the window is
+                    // full again. The next sample limits drawing to that index, so older samples
+                    // drop out of view.
                     nextDataIndex = 0;
+                    movedata = false;
 
                     AutoAxisCheckbox.IsChecked = true;
 
@@ -153,117 +155,122 @@ namespace DiagramDesigner.Chart
                 // chart around that range and leave room for offsets up to 0.5.
                 wpfPlot2.plt.AxisBounds(yMin: -0.1, yMax: 1.5);
 
-                digindat.Clear();
-                xdat.Clear();
-                ydat.Clear();
-
-                nextDataIndex = 0;
-                linelist.Clear();
-                wpfPlot1.plt.Clear();
-                wpfPlot2.plt.Clear();
-
-                System.Array.Clear(data, 0, data.Length);
-
-                int inanzahl, outanzahl, numcount;
-
-                numcount = inanzahl = outanzahl = 0;
-
-                foreach (var con in block.InConnectionList)
+                // Under the lock UpdateData takes, so a sample still running for the previous block
+                // never meets the lists and arrays half reset or half built.
+                lock (myLock)
                 {
-                    if (con.DataType != BlockConnectionDataTyp.logical && con.DataType != BlockConnectionDataTyp.camera)
+                    digindat.Clear();
+                    xdat.Clear();
+                    ydat.Clear();
+
+                    nextDataIndex = 0;
+                    linelist.Clear();
+                    wpfPlot1.plt.Clear();
+                    wpfPlot2.plt.Clear();
+
+                    System.Array.Clear(data, 0, data.Length);
+
+                    int inanzahl, outanzahl, numcount;
+
+                    numcount = inanzahl = outanzahl = 0;
+
+                    foreach (var con in block.InConnectionList)
                     {
-                        var line = new LineData() { plotter = wpfPlot1, IsIn = true, valsel = (byte)con.InIndex, connection = con };
-
-
-
-                        line.PlottableSignalXY = wpfPlot1.plt.PlotSignalXY(data, line.data);
-                        line.Name = "num In-" + con.Label;
-                        linelist.Add(line);
-                        inanzahl++;
-                        numcount++;
-                    }
-                }
-
-                foreach (var con in block.OutConnectionList)
-                {
-                    if (con.DataType != BlockConnectionDataTyp.logical && con.DataType != BlockConnectionDataTyp.camera)
-                    {
-                        var line = new LineData() { plotter = wpfPlot1, valsel = (byte)con.InIndex, connection = con };
-
-                        line.PlottableSignalXY = wpfPlot1.plt.PlotSignalXY(data, line.data);
-                        line.Name = "num Out-" + con.Label;
-                        linelist.Add(line);
-                        inanzahl++;
-                        numcount++;
-                    }
-                }
-
-                // The order of these loops (numeric in, numeric out, digital in, digital out) sets
-                // the legend order and the vertical offset each digital line gets.
-                foreach (var con in block.InConnectionList)
-                {
-                    if (con.DataType == BlockConnectionDataTyp.logical)
-                    {
-                        var line = new LineData() { plotter = wpfPlot2, IsIn = true, valsel = (byte)con.InIndex, IsDigital = true, connection = con };
-
-                        line.PlottableSignalXY = wpfPlot2.plt.PlotSignalXY(data, line.data);
-                        line.Name = "dig In-" + con.Label;
-                        linelist.Add(line);
-                        inanzahl++;
-                        outanzahl++;
-                    }
-                }
-
-
-                foreach (var con in block.OutConnectionList)
-                {
-                    if (con.DataType == BlockConnectionDataTyp.logical)
-                    {
-                        var line = new LineData() { plotter = wpfPlot2, valsel = (byte)con.InIndex, IsDigital = true, connection = con };
-
-                        line.PlottableSignalXY = wpfPlot2.plt.PlotSignalXY(data, line.data);
-                        if (con.IsNot)
+                        if (con.DataType != BlockConnectionDataTyp.logical && con.DataType != BlockConnectionDataTyp.camera)
                         {
-                            line.LineVisible = false;
+                            var line = new LineData() { plotter = wpfPlot1, IsIn = true, valsel = (byte)con.InIndex, connection = con };
+
+
+
+                            line.PlottableSignalXY = wpfPlot1.plt.PlotSignalXY(data, line.data);
+                            line.Name = "num In-" + con.Label;
+                            linelist.Add(line);
+                            inanzahl++;
+                            numcount++;
                         }
-
-                        line.Name = "dig Out-" + con.Label;
-                        linelist.Add(line);
-                        inanzahl++;
-                        outanzahl++;
                     }
-                }
 
-                movedata = false;
-                LegendeLB.ItemsSource = linelist;
+                    foreach (var con in block.OutConnectionList)
+                    {
+                        if (con.DataType != BlockConnectionDataTyp.logical && con.DataType != BlockConnectionDataTyp.camera)
+                        {
+                            var line = new LineData() { plotter = wpfPlot1, valsel = (byte)con.InIndex, connection = con };
+
+                            line.PlottableSignalXY = wpfPlot1.plt.PlotSignalXY(data, line.data);
+                            line.Name = "num Out-" + con.Label;
+                            linelist.Add(line);
+                            inanzahl++;
+                            numcount++;
+                        }
+                    }
+
+                    // The order of these loops (numeric in, numeric out, digital in, digital out) sets
+                    // the legend order and the vertical offset each digital line gets.
+                    foreach (var con in block.InConnectionList)
+                    {
+                        if (con.DataType == BlockConnectionDataTyp.logical)
+                        {
+                            var line = new LineData() { plotter = wpfPlot2, IsIn = true, valsel = (byte)con.InIndex, IsDigital = true, connection = con };
+
+                            line.PlottableSignalXY = wpfPlot2.plt.PlotSignalXY(data, line.data);
+                            line.Name = "dig In-" + con.Label;
+                            linelist.Add(line);
+                            inanzahl++;
+                            outanzahl++;
+                        }
+                    }
+
+
+                    foreach (var con in block.OutConnectionList)
+                    {
+                        if (con.DataType == BlockConnectionDataTyp.logical)
+                        {
+                            var line = new LineData() { plotter = wpfPlot2, valsel = (byte)con.InIndex, IsDigital = true, connection = con };
+
+                            line.PlottableSignalXY = wpfPlot2.plt.PlotSignalXY(data, line.data);
+                            if (con.IsNot)
+                            {
+                                line.LineVisible = false;
+                            }
+
+                            line.Name = "dig Out-" + con.Label;
+                            linelist.Add(line);
+                            inanzahl++;
+                            outanzahl++;
+                        }
+                    }
+
+                    movedata = false;
+                    LegendeLB.ItemsSource = linelist;
 
                 
 
-                // Subscribe only after linelist and the plots are built, so UpdateData never walks
-                // a half-filled list.
-                block.DataChanged += UpdateData;
+                    // Subscribe only after linelist and the plots are built, so UpdateData never walks
+                    // a half-filled list.
+                    block.DataChanged += UpdateData;
 
 
-                if(numcount == 0)
-                {
-                    wpfPlot1.Visibility = Visibility.Collapsed;
-                } else
-                {
-                    wpfPlot1.Visibility = Visibility.Visible;
-                }
+                    if(numcount == 0)
+                    {
+                        wpfPlot1.Visibility = Visibility.Collapsed;
+                    } else
+                    {
+                        wpfPlot1.Visibility = Visibility.Visible;
+                    }
 
-                // Here outanzahl counts the digital lines. With none, the lower chart is hidden
-                // and the upper chart must show its own time ticks.
-                if (outanzahl == 0)
-                {
-                    wpfPlot2.Visibility = Visibility.Collapsed;
-                    wpfPlot1.plt.Ticks(displayTicksX: true);
-                }
-                else
-                {
-                    wpfPlot2.Visibility = Visibility.Visible;
-                    wpfPlot1.plt.Ticks(displayTicksX: false);
+                    // Here outanzahl counts the digital lines. With none, the lower chart is hidden
+                    // and the upper chart must show its own time ticks.
+                    if (outanzahl == 0)
+                    {
+                        wpfPlot2.Visibility = Visibility.Collapsed;
+                        wpfPlot1.plt.Ticks(displayTicksX: true);
+                    }
+                    else
+                    {
+                        wpfPlot2.Visibility = Visibility.Visible;
+                        wpfPlot1.plt.Ticks(displayTicksX: false);
 
+                    }
                 }
               
                 AutoAxisCheckbox.IsChecked = true;
@@ -392,15 +399,20 @@ namespace DiagramDesigner.Chart
         {
             try
             {
-                if (AutoAxisCheckbox.IsChecked == true)
+                // The same lock UpdateData takes, so the arrays and render indices are not read
+                // while a sample shifts them.
+                lock (myLock)
                 {
-                    wpfPlot1.plt.AxisAuto(0.01, 0.1, false, false, true);
-                    wpfPlot2.plt.AxisAuto(0.01, 0.1, false, false, true);
+                    if (AutoAxisCheckbox.IsChecked == true)
+                    {
+                        wpfPlot1.plt.AxisAuto(0.01, 0.1, false, false, true);
+                        wpfPlot2.plt.AxisAuto(0.01, 0.1, false, false, true);
+                    }
+
+
+                    wpfPlot1.Render(skipIfCurrentlyRendering: true);
+                    wpfPlot2.Render(skipIfCurrentlyRendering: true);
                 }
-
-
-                wpfPlot1.Render(skipIfCurrentlyRendering: true);
-                wpfPlot2.Render(skipIfCurrentlyRendering: true);
 
             }
             catch (System.Exception ex)

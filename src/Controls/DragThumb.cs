@@ -56,7 +56,7 @@ namespace DiagramDesigner.Controls
             {
                 return;
             }
-            // An item can stand in SelectedItems twice (F7 adds without checking); it moves once.
+            // An item that stands in SelectedItems twice moves once.
             var items = canvas.SelectedItems.OfType<DesignerItem>().Distinct().ToList();
             if (items.Count == 0)
             {

@@ -50,6 +50,9 @@ namespace DiagramDesigner.block
             currentblock = DataContext as umsrBlock;
             if (currentblock is SwitchBlock) {
                 ParamItemsCtr.ItemsSource = null;
+                // The parameter grid of a block shown before is hidden and cleared too.
+                propGrid.DataContext = null;
+                propGrid.Visibility = Visibility.Collapsed;
                 return;
             }
 
@@ -79,9 +82,9 @@ namespace DiagramDesigner.block
                         Binding bdgstate = new Binding("DigiStateIn");
                         bdgstate.UpdateSourceTrigger = UpdateSourceTrigger.PropertyChanged;
                         bdgstate.Mode = BindingMode.TwoWay;
-                        // Each checkbox owns one bit of DigiStateIn: InIndex 2 gives mask 0x04.
-                        // The byte cast keeps only bits 0 to 7 of the shifted value.
-                        bdgstate.Converter = new BoolToDigiStateInBitPos1Converter() { bitmsk = (byte)(1 << con.InIndex) ,cblock = currentblock };
+                        // Each checkbox owns one bit of the 16-bit DigiStateIn: InIndex 2 gives
+                        // mask 0x04.
+                        bdgstate.Converter = new BoolToDigiStateInBitPos1Converter() { bitmsk = (ushort)(1 << con.InIndex) ,cblock = currentblock };
                         chkbox.SetBinding(ToggleButton.IsCheckedProperty, bdgstate);
                         sp.Children.Add(chkbox);
                     } else if (con.DataType == BlockConnectionDataTyp.DtValue) {

@@ -1,7 +1,9 @@
 // Stand-in for ScottPlot.WPF 4.x's WpfPlot control (not served by NuGet): a plain element that
-// holds a Plot, draws its visible lines inside the current limits (no axes, ticks or legend),
-// and lets the user zoom (mouse wheel) and pan (left drag), raising AxisChanged.
+// holds a Plot, draws its visible lines, as the last Render read them, inside the current limits
+// (no axes, ticks or legend), and lets the user zoom (mouse wheel) and pan (left drag), raising
+// AxisChanged.
 using System;
+using System.Linq;
 using System.Windows;
 using System.Windows.Input;
 using System.Windows.Media;
@@ -22,8 +24,19 @@ namespace ScottPlot
             this.lockVerticalAxis = lockVerticalAxis;
         }
 
+        // The lines as the last Render read them; OnRender draws these copies.
+        private PlottableSignalXY[] drawn = new PlottableSignalXY[0];
+
         public void Render(bool skipIfCurrentlyRendering = false)
         {
+            // Like the real control, the data is read during this call, while a caller may hold
+            // the lock that guards its arrays.
+            drawn = plt.plottables.Select(p =>
+            {
+                int n = Math.Min(p.maxRenderIndex, Math.Min(p.xs.Length, p.ys.Length) - 1) + 1;
+                return new PlottableSignalXY(p.xs.Take(n).ToArray(), p.ys.Take(n).ToArray(), p.color)
+                    { lineWidth = p.lineWidth, visible = p.visible };
+            }).ToArray();
             InvalidateVisual();
         }
 
@@ -42,7 +55,7 @@ namespace ScottPlot
             if (w <= 0 || h <= 0) return;
             double sx = w / (plt.xMax - plt.xMin), sy = h / (plt.yMax - plt.yMin);
             dc.PushClip(new RectangleGeometry(new Rect(0, 0, w, h)));
-            foreach (var p in plt.plottables.ToArray())
+            foreach (var p in drawn)
             {
                 int n = Math.Min(p.maxRenderIndex, Math.Min(p.xs.Length, p.ys.Length) - 1);
                 if (!p.visible || n < 1) continue;
