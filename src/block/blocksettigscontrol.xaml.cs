@@ -137,10 +137,10 @@ namespace DiagramDesigner.block
                     }
                     pl.Add(sp);
                     
-                    // A non-time input is locked when another block feeds it (BlockId is not 255)
-                    // or a set-switch item selects its index.
+                    // A non-time input is locked when another block feeds it (BlockId is not
+                    // NotConnected) or a set-switch item selects its index.
                     if(con.DataType != BlockConnectionDataTyp.DtValue) { 
-                        if (con.BlockId != 255 || switchitems != null && switchitems.Where(b => b.ValSel == con.InIndex).Count() > 0)
+                        if (con.BlockId != InConnections.NotConnected || switchitems != null && switchitems.Where(b => b.ValSel == con.InIndex).Count() > 0)
                         {
                             sp.IsEnabled = false;
                         }
@@ -213,7 +213,7 @@ namespace DiagramDesigner.block
                 var con = s.Tag as umsrBlockConnection;
                 if (con != null)
                 {
-                    if (con.BlockId != 255 || switchitems != null && switchitems.Where(b => b.ValSel == con.InIndex).Count() > 0)
+                    if (con.BlockId != InConnections.NotConnected || switchitems != null && switchitems.Where(b => b.ValSel == con.InIndex).Count() > 0)
                     {
                         s.IsEnabled = false;
                     }
