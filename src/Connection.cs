@@ -185,7 +185,7 @@ namespace DiagramDesigner
                     {
                         // A control-set source shows the text of its input field. The on-line
                         // value text is left empty.
-                        CurrentValue = ((From as block.DesignerItem_Control_Set_Block)).InDtValue.Text;
+                        CurrentValue = (From as block.DesignerItem_Control_Set_Block).InDtValue.Text;
                         CurrentValueConnection = "";
                     }
                     else
@@ -338,7 +338,7 @@ namespace DiagramDesigner
                 // 8 bits of each. For example, From id 3, FromPos 1, To id 7 and ToPos 2 give
                 // 0x03010702. A From id of 0x80 or more sets bit 31, so the result is negative.
                 // When To has no block, 255 stands in the To byte.
-                ConnectionID = (((int)(From.block.Id & 0xFF)) << 24) | (((int)(FromPos & 0xFF)) << 16) | (((int)(blockToID & 0xFF)) << 8) | ((int)(ToPos & 0xFF));
+                ConnectionID = ((From.block.Id & 0xFF) << 24) | ((FromPos & 0xFF) << 16) | ((blockToID & 0xFF) << 8) | (ToPos & 0xFF);
             }
             else
             {
@@ -386,7 +386,7 @@ namespace DiagramDesigner
                             if (c2 != null)
                             if (c2.Name == $"OutChList{FromPos}")
                             {
-                                Source = e2 as Connector;
+                                Source = c2;
                             }
                             
                         }
@@ -404,7 +404,7 @@ namespace DiagramDesigner
                             if (c2 != null)
                                 if (c2.Name == $"InChList{ToPos}")
                                 {
-                                    Sink = child as Connector;
+                                    Sink = c2;
                                 }
                         }
                 }
@@ -919,8 +919,8 @@ namespace DiagramDesigner
                             {
                                 double difx = connectionPoints[2].X - connectionPoints[1].X;
 
-                                var dx1 = difx / ((double)Source.BlockConCount + 1);
-                                var dx2 = difx / ((double)Sink.BlockConCount + 1);
+                                var dx1 = difx / (Source.BlockConCount + 1);
+                                var dx2 = difx / (Sink.BlockConCount + 1);
 
                                 // On a rising route, the sink shifts by its index and the source
                                 // by the count minus its index. On a falling route the two are

@@ -451,7 +451,7 @@ DependencyProperty.Register("CPos", typeof(Point), typeof(DesignerCanvas));
                         // canvas items.
                         if (dblock2 == null)
                         {
-                            SheetConnection conn2 = new SheetConnection(this.umsr_device.BlockList.Where(b => b.Id == con.BlockId).FirstOrDefault(), (int) con.ValSel, dblock, (int) con.InIndex);
+                            SheetConnection conn2 = new SheetConnection(this.umsr_device.BlockList.Where(b => b.Id == con.BlockId).FirstOrDefault(), con.ValSel, dblock, con.InIndex);
                             Panel.SetZIndex(conn2, 10);
                             this.Children.Add(conn2);
                         }
@@ -461,11 +461,11 @@ DependencyProperty.Register("CPos", typeof(Point), typeof(DesignerCanvas));
                         }
                         else
                         {
-                            conn = new Connection(dblock2, (int)con.ValSel, dblock, (int)con.InIndex);
+                            conn = new Connection(dblock2, con.ValSel, dblock, con.InIndex);
                             // InIndex is 1-based. Bit InIndex-1 of MetaInfo.Property decides label
                             // display. Example: InIndex 3 tests mask 1 << 2 = 4, so a Property of
                             // 0b0100 shows that input as a label.
-                            conn.ShowAsLabel =((dblock.block.MetaInfo.Property & (1 << ((int)con.InIndex - 1))) != 0);
+                            conn.ShowAsLabel =((dblock.block.MetaInfo.Property & (1 << (con.InIndex - 1))) != 0);
                         }
 
                     }
@@ -497,7 +497,7 @@ DependencyProperty.Register("CPos", typeof(Point), typeof(DesignerCanvas));
                     DesignerItem_Block dblock2 = designerItems.Where(b => b.block.Id == con.BlockId && b.block.BlockCode != BlockCodes.InfoBlock).FirstOrDefault();
                     if (dblock2 == null)
                     {
-                        SheetConnection conn2 = new SheetConnection(this.umsr_device.BlockList.Where(b => b.Id == con.BlockId).FirstOrDefault(), (int) con.ValSel, dblock, (int) con.InIndex);
+                        SheetConnection conn2 = new SheetConnection(this.umsr_device.BlockList.Where(b => b.Id == con.BlockId).FirstOrDefault(), con.ValSel, dblock, con.InIndex);
                         Panel.SetZIndex(conn2, 10);
                         this.Children.Add(conn2);
                     }
@@ -508,7 +508,7 @@ DependencyProperty.Register("CPos", typeof(Point), typeof(DesignerCanvas));
                     else
                     {
 
-                        conn = new Connection(dblock2, (int)con.ValSel, dblock, (int)con.InIndex);
+                        conn = new Connection(dblock2, con.ValSel, dblock, con.InIndex);
                         //immer als lable anzeigen
                         conn.ShowAsLabel = true;
                      }
@@ -796,7 +796,7 @@ DependencyProperty.Register("CPos", typeof(Point), typeof(DesignerCanvas));
                         }
                         // DesignerItem for new block
                         newItem = new DesignerItem_Block();
-                        var newblock = umsrBlockFactory.GetBlock(umsr_device, (byte)10, dragObject.BlockType.FunctionCode, dragObject.BlockType.ExtCode);
+                        var newblock = umsrBlockFactory.GetBlock(umsr_device, 10, dragObject.BlockType.FunctionCode, dragObject.BlockType.ExtCode);
                         BlockItemControl blockControl = new BlockItemControl();
                         blockControl.DataContext = newblock;
                         newItem.Content = blockControl;
@@ -815,7 +815,7 @@ DependencyProperty.Register("CPos", typeof(Point), typeof(DesignerCanvas));
                     }
                     else if (dragObject.DesignerItemType != null)
                     {
-                        umsr50_API.Blocks.Designer.SwitchBlock switchBlock = new umsr50_API.Blocks.Designer.SwitchBlock(umsr_device, (byte)1, dragObject.DesignerItemType.Type) { IsControlBlock = true, };
+                        umsr50_API.Blocks.Designer.SwitchBlock switchBlock = new umsr50_API.Blocks.Designer.SwitchBlock(umsr_device, 1, dragObject.DesignerItemType.Type) { IsControlBlock = true, };
                         switchBlock.MetaInfo.BlattNummer = BlattNr;
                         if ( (dragObject.DesignerItemType.Type == DesignerItemType.EventUMVir)
                             || (dragObject.DesignerItemType.Type == DesignerItemType.EventVarChange)

@@ -155,7 +155,7 @@ namespace DiagramDesigner
                             // named "InChList" followed by that number.
                             if (connector != null && connector.Name == string.Format("InChList{0}", ToPos))
                             {
-                                Sink = item as Connector;
+                                Sink = connector;
                             }
                         }
                     }             

@@ -178,7 +178,7 @@ namespace DiagramDesigner.Chart
                     {
                         if (con.DataType != BlockConnectionDataTyp.logical && con.DataType != BlockConnectionDataTyp.camera)
                         {
-                            var line = new LineData() { plotter = wpfPlot1, IsIn = true, valsel = (byte)con.InIndex, connection = con };
+                            var line = new LineData() { plotter = wpfPlot1, IsIn = true, valsel = con.InIndex, connection = con };
 
 
 
@@ -194,7 +194,7 @@ namespace DiagramDesigner.Chart
                     {
                         if (con.DataType != BlockConnectionDataTyp.logical && con.DataType != BlockConnectionDataTyp.camera)
                         {
-                            var line = new LineData() { plotter = wpfPlot1, valsel = (byte)con.InIndex, connection = con };
+                            var line = new LineData() { plotter = wpfPlot1, valsel = con.InIndex, connection = con };
 
                             line.PlottableSignalXY = wpfPlot1.plt.PlotSignalXY(data, line.data);
                             line.Name = "num Out-" + con.Label;
@@ -210,7 +210,7 @@ namespace DiagramDesigner.Chart
                     {
                         if (con.DataType == BlockConnectionDataTyp.logical)
                         {
-                            var line = new LineData() { plotter = wpfPlot2, IsIn = true, valsel = (byte)con.InIndex, IsDigital = true, connection = con };
+                            var line = new LineData() { plotter = wpfPlot2, IsIn = true, valsel = con.InIndex, IsDigital = true, connection = con };
 
                             line.PlottableSignalXY = wpfPlot2.plt.PlotSignalXY(data, line.data);
                             line.Name = "dig In-" + con.Label;
@@ -225,7 +225,7 @@ namespace DiagramDesigner.Chart
                     {
                         if (con.DataType == BlockConnectionDataTyp.logical)
                         {
-                            var line = new LineData() { plotter = wpfPlot2, valsel = (byte)con.InIndex, IsDigital = true, connection = con };
+                            var line = new LineData() { plotter = wpfPlot2, valsel = con.InIndex, IsDigital = true, connection = con };
 
                             line.PlottableSignalXY = wpfPlot2.plt.PlotSignalXY(data, line.data);
                             if (con.IsNot)

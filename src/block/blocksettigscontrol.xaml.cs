@@ -27,7 +27,7 @@ namespace DiagramDesigner.block
         /// Label text brush: white with alpha 0x99 (153 of 255), so labels show about 60% opaque
         /// against the panel.
         /// </summary>
-        SolidColorBrush tbforeground = new SolidColorBrush(Color.FromArgb((byte)0x99, (byte)0xff, (byte)0xff, (byte)0xff));
+        SolidColorBrush tbforeground = new SolidColorBrush(Color.FromArgb(0x99, 0xff, 0xff, 0xff));
         
         private umsrBlock currentblock;
         public BlockSettigsControl()
