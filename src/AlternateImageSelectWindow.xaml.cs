@@ -35,9 +35,7 @@ namespace DiagramDesigner
                 Image imgd = new Image();
                 // Each list entry is read as a path inside the umsrWPFResource assembly and
                 // also shown as the caption.
-                var _imageUri = new Uri(string.Format("pack://application:,,,/umsrWPFResource;component/{0}", image_path));
-                var _imageSource = new BitmapImage(_imageUri);
-                imgd.Source = _imageSource;
+                imgd.Source = new BitmapImage(new Uri(string.Format("pack://application:,,,/umsrWPFResource;component/{0}", image_path)));
                 imgd.Width = 50;
 
                 sp.Children.Add(imgd);

@@ -207,8 +207,6 @@ DependencyProperty.Register("CPos", typeof(Point), typeof(DesignerCanvas));
             get { return _umsr_device; }
             set
             {
-                System.Diagnostics.Stopwatch sw = new System.Diagnostics.Stopwatch();
-                sw.Start();
                 _umsr_device = value;
                 // All children are cleared first. A null device leaves the canvas empty.
                 Children.Clear();

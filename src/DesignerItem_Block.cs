@@ -314,8 +314,7 @@ namespace DiagramDesigner
             context.XmlnsDictionary.Add("s", "clr-namespace:DiagramDesigner;assembly=DiagramDesigner");
             // XamlReader.Load throws on malformed markup, and the previous template stays in
             // place.
-            ControlTemplate controlComboBox = (ControlTemplate)XamlReader.Load(stream, context);
-            connectorDecorator.Template = controlComboBox;
+            connectorDecorator.Template = (ControlTemplate)XamlReader.Load(stream, context);
         }
     }
 }

@@ -206,10 +206,9 @@ namespace DiagramDesigner
                     {
                         sink.PropertyChanged += OnConnectorPositionChanged;
                         sink.HasConnection = true;
-                        var info = sink.GetInfo();
                         // This takes the anchor position once; later moves arrive through
                         // OnConnectorPositionChanged.
-                        AnchorPositionSink = info.Position;
+                        AnchorPositionSink = sink.GetInfo().Position;
                     }
                 }
             }
@@ -313,8 +312,7 @@ namespace DiagramDesigner
             // changes are ignored.
             if (e.PropertyName.Equals("Position"))
             {
-                var info = sink.GetInfo();
-                AnchorPositionSink = info.Position;
+                AnchorPositionSink = sink.GetInfo().Position;
             }
         }
         void Connection_Unloaded(object sender, RoutedEventArgs e)

@@ -30,8 +30,7 @@ namespace DiagramDesigner.Chart
             ydat = new List<double>();
             digindat = new List<List<double>>();
             myLock = new object();
-            var d = System.DateTime.Now;
-            today = d.ToOADate();
+            today = System.DateTime.Now.ToOADate();
 
             linelist= new List<LineData>();
 
@@ -170,9 +169,9 @@ namespace DiagramDesigner.Chart
 
                     System.Array.Clear(data, 0, data.Length);
 
-                    int inanzahl, outanzahl, numcount;
+                    int outanzahl, numcount;
 
-                    numcount = inanzahl = outanzahl = 0;
+                    numcount = outanzahl = 0;
 
                     foreach (var con in block.InConnectionList)
                     {
@@ -185,7 +184,6 @@ namespace DiagramDesigner.Chart
                             line.PlottableSignalXY = wpfPlot1.plt.PlotSignalXY(data, line.data);
                             line.Name = "num In-" + con.Label;
                             linelist.Add(line);
-                            inanzahl++;
                             numcount++;
                         }
                     }
@@ -199,7 +197,6 @@ namespace DiagramDesigner.Chart
                             line.PlottableSignalXY = wpfPlot1.plt.PlotSignalXY(data, line.data);
                             line.Name = "num Out-" + con.Label;
                             linelist.Add(line);
-                            inanzahl++;
                             numcount++;
                         }
                     }
@@ -215,7 +212,6 @@ namespace DiagramDesigner.Chart
                             line.PlottableSignalXY = wpfPlot2.plt.PlotSignalXY(data, line.data);
                             line.Name = "dig In-" + con.Label;
                             linelist.Add(line);
-                            inanzahl++;
                             outanzahl++;
                         }
                     }
@@ -235,7 +231,6 @@ namespace DiagramDesigner.Chart
 
                             line.Name = "dig Out-" + con.Label;
                             linelist.Add(line);
-                            inanzahl++;
                             outanzahl++;
                         }
                     }

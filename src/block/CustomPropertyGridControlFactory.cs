@@ -65,7 +65,7 @@ namespace DiagramDesigner.block
                 return g;              
                 
             }
-            catch (Exception e)
+            catch (Exception)
             {
                 throw;
             }
@@ -79,7 +79,6 @@ namespace DiagramDesigner.block
         private void DefaultBtn_Click(object sender, System.Windows.RoutedEventArgs e)
         {
             Button b = sender as Button;
-            var c = b.DataContext;
             var p = b.Tag as PropertyDescriptor;
             if(p != null)
             {

@@ -194,7 +194,7 @@ namespace DiagramDesigner.block
             {
                 return;
             }
-            tb.Tag = val = t.dtwert;
+            tb.Tag = t.dtwert;
         }
 
        
