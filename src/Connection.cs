@@ -811,12 +811,12 @@ namespace DiagramDesigner
                 }
 
                 TextBlock tb = e.OriginalSource as TextBlock; ;
-                Path pepe = e.OriginalSource as Path;
+                Path path = e.OriginalSource as Path;
 
                 // Clicking a tagged label text, or the path tagged "StartConnection", also selects
                 // every connection leaving the same output, meaning the same block and FromPos,
                 // except sealed ones.
-                if ((tb != null && tb.Tag != null) || (pepe != null && pepe.Tag !=null && pepe.Tag.ToString() == "StartConnection"))
+                if ((tb != null && tb.Tag != null) || (path != null && path.Tag !=null && path.Tag.ToString() == "StartConnection"))
                 {
                     foreach (Connection ds in designer.Children.OfType<Connection>().ToList().Where(b=> b.FromPos == FromPos && b.From.block == From.block))
                     {

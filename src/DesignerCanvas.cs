@@ -250,8 +250,8 @@ DependencyProperty.Register("CPos", typeof(Point), typeof(DesignerCanvas));
                     }
                    
                     updatebackgroundWorker = new BackgroundWorker();
-                    updatebackgroundWorker.DoWork += backgroundWorker1_DoWork;
-                    updatebackgroundWorker.RunWorkerCompleted += backgroundWorker1_RunWorkerCompleted;
+                    updatebackgroundWorker.DoWork += updatebackgroundWorker_DoWork;
+                    updatebackgroundWorker.RunWorkerCompleted += updatebackgroundWorker_RunWorkerCompleted;
                     updatebackgroundWorker.WorkerReportsProgress = true;
                     updatebackgroundWorker.WorkerSupportsCancellation = true;
                 }
@@ -273,7 +273,7 @@ DependencyProperty.Register("CPos", typeof(Point), typeof(DesignerCanvas));
                 updatebackgroundWorker.RunWorkerAsync();
             }
         }
-        private void backgroundWorker1_DoWork(object sender, DoWorkEventArgs e)
+        private void updatebackgroundWorker_DoWork(object sender, DoWorkEventArgs e)
         {
             //update the values of the blocks
             if (this.IsVisible == true)
@@ -287,7 +287,7 @@ DependencyProperty.Register("CPos", typeof(Point), typeof(DesignerCanvas));
         /// so children can be updated directly. After an error the timer keeps running and the next
         /// tick tries again.
         /// </summary>
-        private void backgroundWorker1_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
+        private void updatebackgroundWorker_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
             if (e.Cancelled)
             {
@@ -592,11 +592,11 @@ DependencyProperty.Register("CPos", typeof(Point), typeof(DesignerCanvas));
         private Point? rubberbandSelectionStartPoint = null;
         public event PropertyChangedEventHandler PropertyChanged;
 
-        protected virtual void OnPropertyChanged(string e)
+        protected virtual void OnPropertyChanged(string name)
         {
             if (PropertyChanged != null)
             {
-                PropertyChanged(this, new PropertyChangedEventArgs(e));
+                PropertyChanged(this, new PropertyChangedEventArgs(name));
             }
         }
 

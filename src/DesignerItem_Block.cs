@@ -152,11 +152,11 @@ namespace DiagramDesigner
             set { block.MetaInfo.ShowConnectionLabel = value; OnPropertyChanged("showlabel"); }
         }
 
-        private bool _iscurrentdataupdateblock;
+        private bool _iscurrentdatashowblock;
         public bool IsCurrentDataShowBlock
         {
-            get { return _iscurrentdataupdateblock; }
-            set { _iscurrentdataupdateblock = value; OnPropertyChanged("IsCurrentDataShowBlock"); }
+            get { return _iscurrentdatashowblock; }
+            set { _iscurrentdatashowblock = value; OnPropertyChanged("IsCurrentDataShowBlock"); }
         }
 
         /// <summary>

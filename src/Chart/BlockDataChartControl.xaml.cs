@@ -169,9 +169,9 @@ namespace DiagramDesigner.Chart
 
                     System.Array.Clear(data, 0, data.Length);
 
-                    int outanzahl, numcount;
+                    int digcount, numcount;
 
-                    numcount = outanzahl = 0;
+                    numcount = digcount = 0;
 
                     foreach (var con in block.InConnectionList)
                     {
@@ -212,7 +212,7 @@ namespace DiagramDesigner.Chart
                             line.PlottableSignalXY = wpfPlot2.plt.PlotSignalXY(data, line.data);
                             line.Name = "dig In-" + con.Label;
                             linelist.Add(line);
-                            outanzahl++;
+                            digcount++;
                         }
                     }
 
@@ -231,7 +231,7 @@ namespace DiagramDesigner.Chart
 
                             line.Name = "dig Out-" + con.Label;
                             linelist.Add(line);
-                            outanzahl++;
+                            digcount++;
                         }
                     }
 
@@ -253,9 +253,9 @@ namespace DiagramDesigner.Chart
                         wpfPlot1.Visibility = Visibility.Visible;
                     }
 
-                    // Here outanzahl counts the digital lines. With none, the lower chart is hidden
-                    // and the upper chart must show its own time ticks.
-                    if (outanzahl == 0)
+                    // With no digital lines, the lower chart is hidden and the upper chart must show
+                    // its own time ticks.
+                    if (digcount == 0)
                     {
                         wpfPlot2.Visibility = Visibility.Collapsed;
                         wpfPlot1.plt.Ticks(displayTicksX: true);

@@ -43,11 +43,11 @@ namespace DiagramDesigner.MenuCtrl
         {
             // The panel expects its DataContext to be the umsrDevice being edited; any other type
             // or no DataContext makes the cast yield null.
-            umsrDevice us = this.DataContext as umsrDevice;
+            umsrDevice device = this.DataContext as umsrDevice;
             // Without a device, saving silently does nothing.
-            if (us != null)
+            if (device != null)
             {
-                us.WriteDeviceData(false,true);
+                device.WriteDeviceData(false,true);
             }
         }
     }
